@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Resources;
 using System.Windows.Interop;
-using Intuit.Applications.ProSeries.Utils.Environment;
 using Intuit.Applications.ProSeries.Utils.Logging;
 using Intuit.Applications.ProSeries.Utils.SharedExceptions;
 using Intuit.Applications.ProSeries.Utils.UI;
