@@ -61,11 +61,7 @@ namespace com.intuit.talredex.applications.adg.RESTGateway.FDPDocSvc.Implementat
         {
             var attributes = document.commonAttributes;
             var query = "?name=" + Uri.EscapeDataString(attributes.name) + "&type=" + Uri.EscapeDataString(attributes.type) + "&is7216=" + attributes.is7216;
-            var request = new HttpRequestMessage(HttpMethod.Post, _configuration.HostUrl.TrimEnd('/') + "/documents" + query)
-            {
-                Content = new StreamContent(content)
-            };
-            return GatewayClient.Send(request, AuthorizationHeader, _configuration.Timeout);
+            return GatewayClient.Post(_configuration, "/documents" + query, new StreamContent(content), AuthorizationHeader);
         }
     }
 }

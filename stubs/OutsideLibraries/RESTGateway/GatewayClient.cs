@@ -26,12 +26,15 @@ namespace com.intuit.talredex.applications.adg.RESTGateway
     internal static class GatewayClient
     {
         /// <summary>
-        /// Sends the request with the Authorization header and returns the answer's body; maps a
-        /// failed status to the gateway exceptions and an expired timeout to TimeoutException.
+        /// Posts the content to the path under the configured host with the Authorization header and
+        /// returns the answer's body; maps a failed status to the gateway exceptions and an expired
+        /// timeout to TimeoutException.
         /// </summary>
-        internal static string Send(HttpRequestMessage request, string authorizationHeader, TimeSpan timeout)
+        internal static string Post(GatewayConfiguration configuration, string path, HttpContent content, string authorizationHeader)
         {
+            var request = new HttpRequestMessage(HttpMethod.Post, configuration.HostUrl.TrimEnd('/') + path) { Content = content };
             request.Headers.TryAddWithoutValidation("Authorization", authorizationHeader);
+            var timeout = configuration.Timeout;
             using (var client = new HttpClient { Timeout = timeout })
             {
                 HttpResponseMessage response;

@@ -2,7 +2,6 @@
 // document as JSON to POST {host}/accessurls and returns the share link that the service answers.
 using System;
 using System.Collections.Generic;
-using System.Net.Http;
 using System.Net.Http.Json;
 using System.Text.Json;
 using com.intuit.talredex.applications.adg.RESTGateway.PTGReturnDownload.Domain;
@@ -62,11 +61,7 @@ namespace com.intuit.talredex.applications.adg.RESTGateway.PTGReturnDownload.Imp
 
         public string createAccessUrl(ReturnDocument returnDocument)
         {
-            var request = new HttpRequestMessage(HttpMethod.Post, _configuration.HostUrl.TrimEnd('/') + "/accessurls")
-            {
-                Content = JsonContent.Create(returnDocument, options: JsonOptions)
-            };
-            return GatewayClient.Send(request, AuthorizationHeader, _configuration.Timeout);
+            return GatewayClient.Post(_configuration, "/accessurls", JsonContent.Create(returnDocument, options: JsonOptions), AuthorizationHeader);
         }
     }
 }
