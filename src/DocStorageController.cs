@@ -110,8 +110,8 @@ namespace Intuit.Applications.ProSeries.PDFCloud
         public void PreparePDFForUpload(string pdfFilePath, string password)
         {
             _PDFFilename = Path.GetFileName(pdfFilePath);
-            // The same key encrypts the file and is sent later as the password hash for the share
-            // link, so both must come from this one derivation.
+            // This key encrypts the file; the share link is sent only a hash of it, so the service
+            // never holds the key.
             _pwKey = GetHashKey(password);
             _EncryptedPDFByteStream = new MemoryStream();
             using (var pdfByteStream = new FileStream(pdfFilePath, FileMode.Open, FileAccess.Read))
@@ -246,7 +246,7 @@ namespace Intuit.Applications.ProSeries.PDFCloud
             var returnDocumentEntity = new ReturnDocument()
             {
                 documentUrl = url,
-                passwordHash = _pwKey
+                passwordHash = GetHashKey(_pwKey)
             };
             returnDocumentEntity.addShareEmail(email);
             // Links are valid until 31 December of the configured year; an invalid year throws and

@@ -6,6 +6,8 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using com.intuit.talredex.applications.adg.RESTGateway.FDPDocSvc.Implementation;
+using com.intuit.talredex.applications.adg.RESTGateway.PTGReturnDownload.Domain;
+using com.intuit.talredex.applications.adg.RESTGateway.PTGReturnDownload.Interface;
 using Intuit.Applications.ProSeries.Utils.Encryption;
 using Intuit.Applications.ProSeries.Utils.Logging;
 using Intuit.Applications.ProSeries.Utils.UI;
@@ -52,6 +54,20 @@ namespace Intuit.Applications.ProSeries.PDFCloud.Tests
                 Assert.Equal(Encrypted(first, "first password"), await http.GetByteArrayAsync(firstLink));
                 Assert.Equal(Encrypted(second, "second password"), await http.GetByteArrayAsync(secondLink));
             }
+        }
+
+        [Fact]
+        public void TheShareLinkIsNotSentTheEncryptionKey()
+        {
+            var download = new RecordingDownloadGateway();
+            var controller = new DocStorageController(_serverUrl, _serverUrl, 5, YEAR, SALT, ENCRYPT_COUNT) { DownloadSvcGateway = download };
+            var wrapper = new DocServiceWrapper(_serverUrl, _serverUrl, SIGN_IN, 5, YEAR, SALT, ENCRYPT_COUNT,
+                controller, new LogWrapper("DocServiceWrapperTests"), new DialogPresenter());
+
+            wrapper.StorePDFAndReturnLink(Pdf("return.pdf", 100), "password", "a@example.com", IntPtr.Zero);
+
+            Assert.False(string.IsNullOrEmpty(download.Sent.passwordHash));
+            Assert.NotEqual(new CryptoUtil(ENCRYPT_COUNT).GenBase64Key("password", SALT), download.Sent.passwordHash);
         }
 
         [Fact]
@@ -130,6 +146,18 @@ namespace Intuit.Applications.ProSeries.PDFCloud.Tests
             var port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             return "http://127.0.0.1:" + port + "/";
+        }
+
+        private class RecordingDownloadGateway : IPTGReturnDownloadGateway
+        {
+            public ReturnDocument Sent;
+            public string AuthorizationHeader { get; set; }
+
+            public string createAccessUrl(ReturnDocument returnDocument)
+            {
+                Sent = returnDocument;
+                return "http://127.0.0.1/links/1";
+            }
         }
 
         /// <summary>
