@@ -21,7 +21,7 @@ namespace Intuit.Applications.ProSeries.PDFCloud
         private static string _ClassName = typeof(DocServiceWrapper).Name;
 
         private string authHeader;
-        private IDocStorageController pdfClouder;
+        private IDocStorageController docStorageController;
         private ILogWrapper _Logger;
         private IDialogPresenter dialogPresenter;
         /// <summary>
@@ -31,7 +31,7 @@ namespace Intuit.Applications.ProSeries.PDFCloud
         public DocServiceWrapper(string docServiceHostUrl, string downloadServiceHostUrl, string auth, int maxPDFSizeInMB, int expirationYear, string salt, int encryptCount)
         {
             authHeader = auth;
-            pdfClouder = new DocStorageController(docServiceHostUrl, downloadServiceHostUrl, maxPDFSizeInMB, expirationYear, salt, encryptCount);
+            docStorageController = new DocStorageController(docServiceHostUrl, downloadServiceHostUrl, maxPDFSizeInMB, expirationYear, salt, encryptCount);
             _Logger = new LogWrapper(_ClassName);
             dialogPresenter = new DialogPresenter();
         }
@@ -43,7 +43,7 @@ namespace Intuit.Applications.ProSeries.PDFCloud
         internal DocServiceWrapper(string docServiceHostUrl, string downloadServiceHostUrl, string auth, int maxPDFSizeInMB, int expirationYear, string salt, int encryptCount,
                 IDocStorageController dscStub, ILogWrapper logStub, IDialogPresenter dialogStub) : this(docServiceHostUrl, downloadServiceHostUrl, auth, maxPDFSizeInMB, expirationYear, salt, encryptCount)
         {
-            pdfClouder = dscStub;
+            docStorageController = dscStub;
             _Logger = logStub;
             dialogPresenter = dialogStub;
         }
@@ -61,14 +61,14 @@ namespace Intuit.Applications.ProSeries.PDFCloud
                 _Logger.Debug("Starting docStoragecontroller.PreparePDFForUpload.");
                 // Encryption must run before the size check, because the limit is measured on the
                 // encrypted bytes.
-                pdfClouder.PreparePDFForUpload(pdfFilePath, password);
+                docStorageController.PreparePDFForUpload(pdfFilePath, password);
 
                 _Logger.Debug("Starting docStoragecontroller.IsPDFBytesOverSizeLimit check.");
                 // The size check comes before the sign-in check, so an oversized file reports the
                 // size limit even when not signed in.
-                if (pdfClouder.IsPDFBytesOverSizeLimit())
+                if (docStorageController.IsPDFBytesOverSizeLimit())
                 {
-                    exceptionOccurred = new DocServiceException(pdfClouder.GetPDFUploadLimitText(), null);
+                    exceptionOccurred = new DocServiceException(docStorageController.GetPDFUploadLimitText(), null);
                     throw exceptionOccurred;
                 }
 
@@ -82,7 +82,7 @@ namespace Intuit.Applications.ProSeries.PDFCloud
                 _Logger.Debug("Starting StorePDFAndReturnLinkParagraph.");
                 // The upload runs under the waiting dialog; the result is cast with "as", so a
                 // non-string result yields null rather than an exception.
-                link = dialogPresenter.DisplayWaitingDialog(() => pdfClouder.StorePDFAndReturnLink(authHeader, email), parent) as string;
+                link = dialogPresenter.DisplayWaitingDialog(() => docStorageController.StorePDFAndReturnLink(authHeader, email), parent) as string;
             }
             catch (DocServiceException)
             {
