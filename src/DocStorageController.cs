@@ -138,7 +138,7 @@ namespace Intuit.Applications.ProSeries.PDFCloud
 
         public string GetPDFUploadLimitText()
         {
-            // The format string on an int only drops nothing; 5 prints as "5".
+            // On an int the format string adds no decimals; 5 prints as "5".
             var sizeLimitString = _maxPDFSizeInMB.ToString("0.##");
             return "The PDF of your client's tax return exceeds the maximum size limitation of " + sizeLimitString + "MB and cannot be uploaded through the online service. For tax return files larger than " + sizeLimitString + " MB consider using the client portal feature available in SmartVault for ProSeries.";
         }
